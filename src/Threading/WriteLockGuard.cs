@@ -1,0 +1,52 @@
+using System;
+using System.Threading;
+
+namespace JalviRel.Threading
+{
+    /// <summary>
+    /// Holds the write lock on the given ReaderWriterLockSlim from construction until Free or
+    /// Dispose, and is meant for a using block.
+    /// </summary>
+    public class WriteLockGuard : IDisposable
+    {
+        private bool _disposed = false;
+
+        private ReaderWriterLockSlim _lockObj;
+        public WriteLockGuard(ReaderWriterLockSlim lockObj)
+        {
+            this._lockObj = lockObj;
+            this._lockObj.EnterWriteLock();
+        }
+        ~WriteLockGuard()
+        {
+            this.Dispose(false);
+        }
+        public void Dispose()
+        {
+            this.Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+        private void Dispose(bool disposing)
+        {
+            if (this._disposed)
+                return;
+            if (disposing)
+            {
+            }
+            this.Free();
+            this._disposed = true;
+        }
+        /// <summary>
+        /// Exits the lock at most once, and later calls are no-ops. It must run on the thread that
+        /// entered the lock.
+        /// </summary>
+        public void Free()
+        {
+            if (this._lockObj != null)
+            {
+                this._lockObj.ExitWriteLock();
+                this._lockObj = null;
+            }
+        }
+    }
+}
