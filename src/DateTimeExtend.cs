@@ -136,7 +136,7 @@ namespace JalviRel
         private static long GetTickCount_Linux32()
         {
             var ts = new LinuxInterop.timespec32(0, 0); // 注意结构体32位和64位差异
-            LinuxInterop.librt.clock_gettime32(LinuxInterop.Clockid.CLOCK_MONOTONIC, ts);
+            LinuxInterop.librt.clock_gettime32(LinuxInterop.librt.CLOCK_MONOTONIC, ts);
             // Seconds are widened to long before multiplying so the 32-bit field does not
             // overflow, e.g. 3 s and 500000000 ns give 3500 ms.
             return (ts.tv_sec * 1000L) + (ts.tv_nsec / 1000000);
@@ -145,7 +145,7 @@ namespace JalviRel
         private static long GetTickCount_Linux64()
         {
             var ts = new LinuxInterop.timespec64(0, 0); 
-            LinuxInterop.librt.clock_gettime64(LinuxInterop.Clockid.CLOCK_MONOTONIC, ts);
+            LinuxInterop.librt.clock_gettime64(LinuxInterop.librt.CLOCK_MONOTONIC, ts);
             return (ts.tv_sec * 1000) + (ts.tv_nsec / 1000000);
         }
 

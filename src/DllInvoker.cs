@@ -167,7 +167,7 @@ namespace JalviRel
     [Runtime.InteropServices.Linux.SharedModule(20210126)]
     internal class DllInvokerLinux : DllInvoker
     {
-        internal DllInvokerLinux(string libPath) : this(libPath, (int)LinuxInterop.libdl.RTLD.RTLD_LAZY)
+        internal DllInvokerLinux(string libPath) : this(libPath, LinuxInterop.libdl.RTLD_LAZY)
         {
         }
 

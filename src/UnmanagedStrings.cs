@@ -301,4 +301,18 @@ namespace JalviRel
             : base(value, Encoding.UTF8)
         { }
     }
+
+    /// <summary>
+    /// 非托管字符串，使用系统默认编码（EncodingExtend.Default）
+    /// </summary>
+    public class UnmanagedString:UnmanagedStringBase
+    {
+        /// <summary>
+        /// 用指定的数据构造默认编码的字符串
+        /// </summary>
+        /// <param name="value">字符串数据</param>
+        public UnmanagedString(string value)
+            : base(value, EncodingExtend.Default)
+        { }
+    }
 }
