@@ -1,0 +1,25 @@
+using System.Collections.Generic;
+using JalviRel.Data;
+using Xunit;
+
+namespace JalviRel.Tests
+{
+    public class TableFieldInfoTests
+    {
+        [Fact]
+        public void ReportsEachChangedProperty()
+        {
+            var field = new TextField();
+            var changed = new List<string>();
+            field.PropertyChanged += (s, e) => changed.Add(e.PropertyName);
+
+            field.Name = "Price";
+            field.Type = TableFieldType.Float;
+            field.Width = 12;
+
+            Assert.Equal(new[] { "Name", "Type", "StandardType", "Width" }, changed);
+            Assert.Equal(typeof(double), field.StandardType);
+            Assert.True(field.IsNumeric);
+        }
+    }
+}
