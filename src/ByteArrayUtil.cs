@@ -590,8 +590,8 @@ namespace JalviRel
             // searched in decoded chars, not raw bytes.
             string result = EncodingExtend.Default.GetString(buf, offset, len);
             int pos = result.IndexOf((char)cExcept);
-            // When the stop character is the very first char, that character itself comes back
-            // rather than an empty string.
+            // When a nonzero stop character is the very first char, that character itself comes
+            // back; a first 0 byte gives an empty string.
             if (pos > 0)
             {
                 return result.Substring(0, pos);
@@ -602,7 +602,7 @@ namespace JalviRel
             }
             else
             {
-                return ((char)cExcept).ToString();
+                return cExcept != 0 ? ((char)cExcept).ToString() : string.Empty;
             }
         }
 

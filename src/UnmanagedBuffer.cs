@@ -864,6 +864,7 @@ namespace JalviRel
                         retvalue = retvalue * 10 + (bufPtr[i] - (byte)'0');
                     else if (bufPtr[i] == (byte)'.')
                     {
+                        ppos = i;
                         bDot = true;
                         break;
                     }
@@ -875,8 +876,7 @@ namespace JalviRel
             }
             if (bDot)
             {
-                // Steps past the decimal point; when the integer loop found the point, ppos still
-                // points at the first digit, so this skips one integer digit instead.
+                // Steps past the decimal point, where ppos stands whichever loop found it.
                 ppos++;
                 for (int i = ppos; i < len; i++)
                 {
@@ -911,7 +911,7 @@ namespace JalviRel
         /// <returns></returns>
         public bool Equals(UnmanagedBuffer obj)
         {
-            return Equals(0, obj, 0, this.bufLength);
+            return Equals(0, obj, 0, 0);
         }
 
         /// <summary>

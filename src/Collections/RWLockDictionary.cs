@@ -72,14 +72,13 @@ namespace JalviRel.Collections
             {
                 try
                 {
-                    // Takes the write lock even for reads, so lookups through the indexer also
-                    // exclude each other. A missing key throws KeyNotFoundException.
-                    collectionLock.EnterWriteLock();
+                    // A missing key throws KeyNotFoundException.
+                    collectionLock.EnterReadLock();
                     return baseCollection[key];
                 }
                 finally
                 {
-                    collectionLock.ExitWriteLock();
+                    collectionLock.ExitReadLock();
                 }
             }
             set

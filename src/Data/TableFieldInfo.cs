@@ -35,9 +35,10 @@ namespace JalviRel.Data
         /// </summary>
         public TableFieldInfo()
         {
-            // Assigned to the field directly, bypassing the Type setter, so _standardType stays
-            // null until Type or StandardType is set.
+            // Assigned to the fields directly, bypassing the Type setter, with the StandardType
+            // that the setter gives for String.
             this._type = TableFieldType.String;
+            this._standardType = typeof(string);
             this._width = 10;
             this._precision = 0;
             this._scale = 0;
@@ -75,12 +76,11 @@ namespace JalviRel.Data
                 this.RaisePropertyChanged(() => this.Type);
                 // Setting Type always overwrites any earlier StandardType, so set StandardType
                 // afterwards to override it.
+                IsNumeric = false;
                 if (this.Type == TableFieldType.String) _standardType = typeof(string);
                 else if (this.Type == TableFieldType.Number)
                 {
                     _standardType = typeof(int);
-                    // IsNumeric is only ever set to true here, so changing the type back to String
-                    // or General leaves it true.
                     IsNumeric = true;
 
                 }

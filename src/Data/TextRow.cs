@@ -108,8 +108,7 @@ namespace JalviRel.Data {
                             }
                         } else {
                             currValue = line.Substring(pos);
-                            // Only one character of the line then remains unread.
-                            pos = line.Length - 1;
+                            pos = line.Length;
                         }
                     } else {
                         currValue = string.Empty;

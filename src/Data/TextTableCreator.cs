@@ -107,8 +107,7 @@ namespace JalviRel.Data {
             tableField.Name = name;
             tableField.Type = type;
             tableField.Width = width;
-            // Precision is taken from the width, not from the precision argument.
-            tableField.Precision = tableField.Width;
+            tableField.Precision = precision;
             tableField.Scale = scale;
             tableField.RightAlign = rightAlign;
             tableField.NeedPadding = needPadding;
@@ -190,12 +189,9 @@ namespace JalviRel.Data {
             CheckColumnRange(colIndex);
             this.currRow[colIndex].AsByte = value;
         }
-        /// <summary>
-        /// Only the low byte of the char is stored.
-        /// </summary>
         public void AddValue(int colIndex, char value) {
             CheckColumnRange(colIndex);
-            this.currRow[colIndex].AsByte = (byte)value;
+            this.currRow[colIndex].AsChar = value;
         }
         public void AddValue(int colIndex, int value) {
             CheckColumnRange(colIndex);

@@ -21,5 +21,18 @@ namespace JalviRel.Tests
             Assert.Equal(typeof(double), field.StandardType);
             Assert.True(field.IsNumeric);
         }
+
+        [Fact]
+        public void TheStandardTypeAndIsNumericFollowTheType()
+        {
+            var field = new TableFieldInfo();
+            Assert.Equal(typeof(string), field.StandardType);
+
+            field.Type = TableFieldType.Number;
+            Assert.True(field.IsNumeric);
+            field.Type = TableFieldType.String;
+            Assert.False(field.IsNumeric);
+            Assert.Equal(typeof(string), field.StandardType);
+        }
     }
 }
