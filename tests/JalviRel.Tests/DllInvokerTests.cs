@@ -20,10 +20,17 @@ namespace JalviRel.Tests
         }
 
         [Fact]
-        public void AMissingLibraryThrowsWithTheLoadersMessage()
+        public void AMissingLibraryOrFunctionThrowsWithTheLoadersMessage()
         {
             var ex = Assert.Throws<BadImageFormatException>(() => DllInvoker.GetDllInvoker("libJalviRelMissing.so"));
             Assert.Contains("libJalviRelMissing.so", ex.Message);
+
+            DllInvoker invoker = DllInvoker.GetDllInvoker("libc.so.6", 2);
+            Assert.Throws<EntryPointNotFoundException>(() => invoker.GetProc<abs>("jalvirel_missing"));
+            Assert.Contains("jalvirel_missing", invoker.LastErrorInfo);
+            invoker.Dispose();
+            Assert.False(invoker.IsValid);
+            Assert.Throws<InvalidOperationException>(() => invoker.GetProc<abs>());
         }
     }
 }
