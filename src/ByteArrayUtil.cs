@@ -590,8 +590,7 @@ namespace JalviRel
             // searched in decoded chars, not raw bytes.
             string result = EncodingExtend.Default.GetString(buf, offset, len);
             int pos = result.IndexOf((char)cExcept);
-            // When a nonzero stop character is the very first char, that character itself comes
-            // back; a first 0 byte gives an empty string.
+            // A stop character as the very first char gives an empty string.
             if (pos > 0)
             {
                 return result.Substring(0, pos);
@@ -602,7 +601,7 @@ namespace JalviRel
             }
             else
             {
-                return cExcept != 0 ? ((char)cExcept).ToString() : string.Empty;
+                return string.Empty;
             }
         }
 
@@ -792,9 +791,9 @@ namespace JalviRel
                 return Encoding.UTF8;
             if (data[pos] == 0xEF && data[pos + 1] == 0xBB && data[pos + 2] == 0xBF)
                 return Encoding.UTF8;
-            else if (data[pos] == 0xFE && data[pos + 1] == 0xFF && data[pos + 2] == 0x00) // Unicode big endian
+            else if (data[pos] == 0xFE && data[pos + 1] == 0xFF) // Unicode big endian
                 return Encoding.BigEndianUnicode;
-            else if (data[pos] == 0xFF && data[pos + 1] == 0xFE && data[pos + 2] == 0x41) // Unicode
+            else if (data[pos] == 0xFF && data[pos + 1] == 0xFE) // Unicode
                 return Encoding.Unicode;
             else
                 return EncodingExtend.Default;

@@ -120,10 +120,13 @@ namespace JalviRel
             }
 
             // A cached delegate is returned without checking funcType, so one name must always be
-            // asked for with the same delegate type.
-            if (funcDict.ContainsKey(funcName))
+            // asked for with the same delegate type. The lookup takes the same lock as the add.
+            lock(this)
             {
-                return funcDict[funcName];
+                if (funcDict.ContainsKey(funcName))
+                {
+                    return funcDict[funcName];
+                }
             }
 
             IntPtr fp = GetInternalProc(funcName);
@@ -174,7 +177,18 @@ namespace JalviRel
         [System.Security.SecurityCritical]
         internal DllInvokerLinux(string libPath, int flags) : base(libPath)
         {
-            Handle = LinuxInterop.libdl.dlopen(libPath, flags);
+            // The loader reads LD_LIBRARY_PATH only at process start, so a bare file name is first
+            // looked for in the directories the variable holds now (EnvironmentHelper.AddToLibPath).
+            if (libPath.IndexOf('/') < 0)
+            {
+                foreach (string dir in (Environment.GetEnvironmentVariable("LD_LIBRARY_PATH") ?? string.Empty).Split(':'))
+                {
+                    if (dir.Length > 0 && Handle == IntPtr.Zero)
+                        Handle = LinuxInterop.libdl.dlopen(System.IO.Path.Combine(dir, libPath), flags);
+                }
+            }
+            if (Handle == IntPtr.Zero)
+                Handle = LinuxInterop.libdl.dlopen(libPath, flags);
             // dlopen failure throws only when dlerror reports text; otherwise the object stays
             // with IsValid false.
             if (Handle == IntPtr.Zero)

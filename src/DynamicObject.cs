@@ -50,9 +50,9 @@ namespace JalviRel
 
         public virtual void CopyValue(DynamicObject<TValue> obj)
         {
-            // The dictionary is shared, not copied: later changes through either object are seen
-            // by both.
-            valueDict = obj.valueDict;
+            // The values are copied into a new dictionary, so later changes through either object
+            // stay with it.
+            valueDict = new Dictionary<string, TValue>(obj.valueDict);
         }
 
         public override IEnumerable<string> GetDynamicMemberNames()

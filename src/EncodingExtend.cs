@@ -166,12 +166,12 @@ namespace JalviRel
             }
 
             // Four-byte sequences are byte1, digit 48..57, byte 129..254, digit 48..57; two
-            // first-byte ranges are scanned, 129..130 and 149..152.
+            // first-byte ranges are scanned, 129..132 and 149..152.
             var fourBytes = new byte[4];
             byte by4_1 = 0, by4_2 = 0, by4_3 = 0, by4_4 = 0;
             str = string.Empty;
             by4_1 = 129;
-            while (by4_1 <= 130)
+            while (by4_1 <= 132)
             {
                 fourBytes[0] = by4_1;
                 by4_2 = 48;

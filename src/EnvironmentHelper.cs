@@ -52,9 +52,9 @@ namespace JalviRel
                     string path = dir + ";";
                     var pathVar = Environment.GetEnvironmentVariable("PATH");
                     if (pathVar == null) pathVar = string.Empty;
-                    // Matching includes the trailing separator, so a dir already present only as
-                    // the last entry without a separator is added again.
-                    if (pathVar.IndexOf(path) < 0)
+                    // Matching includes the separators on both sides, so a dir already present
+                    // only as the last entry without a separator is added again.
+                    if ((";" + pathVar).IndexOf(";" + path) < 0)
                     {
                         // Prepending gives the new directory priority over existing entries; it
                         // only affects this process and its children.
@@ -66,7 +66,7 @@ namespace JalviRel
                     string path = dir + ":";
                     var pathVar = Environment.GetEnvironmentVariable("PATH");
                     if (pathVar == null) pathVar = string.Empty;
-                    if (pathVar.IndexOf(path) < 0)
+                    if ((":" + pathVar).IndexOf(":" + path) < 0)
                     {
                         Environment.SetEnvironmentVariable("PATH", path + pathVar);
                     }
@@ -91,7 +91,7 @@ namespace JalviRel
                     string path = dir + ";";
                     var pathVar = Environment.GetEnvironmentVariable("PATH");
                     if (pathVar == null) pathVar = string.Empty;
-                    if (pathVar.IndexOf(path) < 0)
+                    if ((";" + pathVar).IndexOf(";" + path) < 0)
                     {
                         Environment.SetEnvironmentVariable("PATH", path + pathVar);
                     }
@@ -102,7 +102,7 @@ namespace JalviRel
                     // On Unix libraries are searched through LD_LIBRARY_PATH rather than PATH.
                     var pathVar = Environment.GetEnvironmentVariable("LD_LIBRARY_PATH");
                     if (pathVar == null) pathVar = string.Empty;
-                    if (pathVar.IndexOf(path) < 0)
+                    if ((":" + pathVar).IndexOf(":" + path) < 0)
                     {
                         Environment.SetEnvironmentVariable("LD_LIBRARY_PATH", path + pathVar);
                     }

@@ -16,8 +16,8 @@ namespace JalviRel
     public class ObservableDynamicObject<TValue> : DynamicObject, INotifyPropertyChanged
     {
         /// <summary>
-        /// Values are stored by name; CopyValue replaces this dictionary with another object's, so
-        /// the two then share storage.
+        /// Values are stored by name; CopyValue replaces this dictionary with a copy of another
+        /// object's.
         /// </summary>
         private Dictionary<string, TValue> valueDict;
 
@@ -73,9 +73,9 @@ namespace JalviRel
 
         public virtual void CopyValue(ObservableDynamicObject<TValue> obj)
         {
-            this.valueDict = obj.valueDict;
-            // Takes over the other object's subscribers, replacing this object's own, and shares
-            // its dictionary rather than copying it.
+            this.valueDict = new Dictionary<string, TValue>(obj.valueDict);
+            // Takes over the other object's subscribers, replacing this object's own, and copies
+            // its values into a dictionary of its own.
             this.PropertyChanged = obj.PropertyChanged;
         }
 

@@ -67,10 +67,12 @@ namespace JalviRel
         }
 
         /// <summary>
-        /// Copies until endFlag; the terminator itself is not copied.
+        /// Copies until endFlag; the terminator itself is not copied, and a 0 is written after the
+        /// copied bytes.
         /// </summary>
         private unsafe int CopyFromInternal(IntPtr nativeSrcPtr, byte endFlag)
         {
+            EnsureLength(1);
             byte* native_temp = (byte*)nativeSrcPtr.ToPointer();
             byte* buffer = nativePointer;
             while (*native_temp != endFlag)
@@ -83,8 +85,7 @@ namespace JalviRel
                 buffer += 1;
 
                 // On overflow the buffer doubles and the copy restarts from the source start,
-                // because SetLength discards what was copied. A zero-length buffer doubles to zero
-                // and keeps recursing.
+                // because SetLength discards what was copied.
                 if (buffer >= nativePointerEnd)
                 {
                     this.SetLength(Length * 2);
@@ -92,6 +93,7 @@ namespace JalviRel
                 }
             }
 
+            *buffer = 0;
             int length = (int)(buffer - nativePointer);
             return length;
         }
@@ -110,8 +112,9 @@ namespace JalviRel
 
         public override void CopyFrom(IntPtr nativeSrcPtr, int startIndex, int count)
         {
-            // One extra element is reserved beyond count, leaving room for a terminator.
-            EnsureLength(count + 1);
+            // One extra element is reserved beyond startIndex + count, leaving room for a
+            // terminator.
+            EnsureLength(startIndex + count + 1);
             Marshal.Copy(nativeSrcPtr, base.buffer, startIndex, count);
         }
 
@@ -198,7 +201,8 @@ namespace JalviRel
         /// <returns></returns>
         private int SetStringInternal(string value, int charIndex, int charCount)
         {
-            // 将字符串转换为Byte数组
+            // 将字符串转换为Byte数组, 缓冲区不够时先加长(含末尾的0)
+            EnsureLength(encoding.GetByteCount(value.ToCharArray(), charIndex, charCount) + 1);
             int byteCount = encoding.GetBytes(value, charIndex, charCount, this.buffer, 0);
             buffer[byteCount] = 0; // 字符串末尾添加0, 保证C风格字符串末尾标记
             return byteCount;

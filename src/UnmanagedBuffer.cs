@@ -454,9 +454,9 @@ namespace JalviRel
         public unsafe void CopyTo(List<byte> dest, int pos, int count)
         {
             if (pos < 0 || pos >= bufLength) throw new ArgumentOutOfRangeException("起始位置" + pos.ToString() + "超出范围" + bufLength.ToString());
-            // Only the start position is checked here; count is not clipped to bufLength, so the
-            // caller has to keep pos + count within the buffer.
-            for (int i = 0; i < count; i++)
+            // The count is clipped to the bytes left after pos.
+            int cpyLen = count > bufLength - pos ? bufLength - pos : count;
+            for (int i = 0; i < cpyLen; i++)
             {
                 dest.Add(bufPtr[pos + i]);
             }
@@ -704,12 +704,8 @@ namespace JalviRel
             }
             else
             {
-                // Reached only when offset is 0 and byte 0 is the terminator; a nonzero terminator
-                // is then returned as a one-character string.
-                if (cExcept != (byte)0)
-                    return new string((char)cExcept, 1);
-                else
-                    return string.Empty;
+                // Reached only when offset is 0 and byte 0 is the terminator, which leaves no text.
+                return string.Empty;
             }
 
         }

@@ -203,6 +203,29 @@ namespace JalviRel
         {
             return Strlen((sbyte*)str.ToPointer(),length);
         }
+        /// <summary>
+        /// 按编码的结束符宽度(UTF-16为2字节, UTF-32为4字节)计算字符串的字节数, 最多扫描length字节
+        /// </summary>
+        [SecurityCritical]
+        unsafe private static int Strlen(byte* str, int length, Encoding encoding)
+        {
+            int unit = encoding is UnicodeEncoding ? 2 : encoding is UTF32Encoding ? 4 : 1;
+            int count = 0;
+            while (count + unit <= length)
+            {
+                int zeros = 0;
+                while (zeros < unit && str[count + zeros] == 0)
+                {
+                    zeros++;
+                }
+                if (zeros == unit)
+                {
+                    break;
+                }
+                count += unit;
+            }
+            return count;
+        }
 
 
         /// <summary>
@@ -229,9 +252,9 @@ namespace JalviRel
                 }
                 else
                 {
-                    // The generic path counts bytes up to the first zero byte, so it only fits
-                    // encodings with no zero bytes inside characters, such as UTF-8.
-                    int byteLength = Strlen((sbyte*)data.ToPointer());
+                    // The generic path counts bytes up to a zero terminator as wide as the
+                    // encoding's code unit, so zero bytes inside UTF-16 or UTF-32 chars are kept.
+                    int byteLength = Strlen((byte*)data.ToPointer(), int.MaxValue, encoding);
                     byte[] buffer = new byte[byteLength];
                     Marshal.Copy(data, buffer, 0, buffer.Length);
                     return encoding.GetString(buffer);
@@ -253,15 +276,14 @@ namespace JalviRel
             {
                 if (encoding==EncodingExtend.Default)
                 {
-                    // Here length is a character count passed to PtrToStringAnsi, while the branch
-                    // below treats it as a byte limit.
-                    return Marshal.PtrToStringAnsi(data, length);
+                    // As in the branch below, length limits the bytes scanned for the terminator.
+                    return Marshal.PtrToStringAnsi(data, Strlen((sbyte*)data.ToPointer(), length));
                 }
                 else
                 {
-                    // The copy stops at the first zero byte inside the limit, so the result may be
+                    // The copy stops at the first terminator inside the limit, so the result may be
                     // shorter than length.
-                    int byteLength = Strlen((sbyte*)data.ToPointer(), (int)length);
+                    int byteLength = Strlen((byte*)data.ToPointer(), length, encoding);
                     byte[] buffer = new byte[byteLength];
                     Marshal.Copy(data, buffer, 0, buffer.Length);
                     return encoding.GetString(buffer);

@@ -62,7 +62,7 @@ namespace JalviRel.Tests
         {
             Assert.Equal("", ByteArrayUtil.GetString(new byte[] { 0, 65 }));
             Assert.Equal("AB", ByteArrayUtil.GetString(new byte[] { 65, 66, 0, 67 }));
-            Assert.Equal(";", ByteArrayUtil.GetString(Encoding.ASCII.GetBytes(";x"), 0, 0, (byte)';'));
+            Assert.Equal("", ByteArrayUtil.GetString(Encoding.ASCII.GetBytes(";x"), 0, 0, (byte)';'));
         }
 
         [Fact]
@@ -88,6 +88,8 @@ namespace JalviRel.Tests
             Assert.Equal(Encoding.UTF8, ByteArrayUtil.GetDataEncoding(Encoding.UTF8.GetBytes("中文")));
             Assert.Equal(Encoding.BigEndianUnicode, ByteArrayUtil.GetDataEncoding(new byte[] { 0xFE, 0xFF, 0x00, 0x41 }));
             Assert.Equal(Encoding.Unicode, ByteArrayUtil.GetDataEncoding(new byte[] { 0xFF, 0xFE, 0x41, 0x00 }));
+            Assert.Equal(Encoding.Unicode, ByteArrayUtil.GetDataEncoding(new byte[] { 0xFF, 0xFE, 0x2D, 0x4E }));
+            Assert.Equal(Encoding.BigEndianUnicode, ByteArrayUtil.GetDataEncoding(new byte[] { 0xFE, 0xFF, 0x4E, 0x2D }));
             Assert.Equal(EncodingExtend.Default, ByteArrayUtil.GetDataEncoding(EncodingExtend.GBK.GetBytes("中文")));
             Assert.Equal(EncodingExtend.Default, ByteArrayUtil.GetDataEncoding(new byte[] { 0x41 }));
 

@@ -7,7 +7,7 @@ namespace JalviRel.Tests
     public class DynamicObjectTests
     {
         [Fact]
-        public void HoldsDynamicMembersAndSharesThemOnCopy()
+        public void HoldsDynamicMembersAndCopiesThem()
         {
             dynamic item = new DynamicObject<int>();
             item.Count = 3;
@@ -20,7 +20,7 @@ namespace JalviRel.Tests
             var copy = new DynamicObject<int>();
             copy.CopyValue(item);
             item["Count"] = 4;
-            Assert.Equal(4, copy["Count"]);
+            Assert.Equal(3, copy["Count"]);
         }
 
         [Fact]
@@ -39,7 +39,8 @@ namespace JalviRel.Tests
             var copy = new ObservableDynamicObject<string>();
             copy.CopyValue(observable);
             copy["Size"] = "L";
-            Assert.Equal("L", observable["Size"]);
+            Assert.Equal("b", copy["Name"]);
+            Assert.Null(observable["Size"]);
             Assert.Equal(3, changed.Count);
         }
     }

@@ -17,6 +17,7 @@ namespace JalviRel.Tests
             Assert.Equal(0xD6D0u, EncodingExtend.CharSetRevertDict_GBK['中']);
             Assert.Equal('\u0080', EncodingExtend.CharSetDict_GB18030[0x81308130]);
             Assert.Equal(0xB0A1u, EncodingExtend.CharSetRevertDict_GB18030['啊']);
+            Assert.Equal(0x8431A234u, EncodingExtend.CharSetRevertDict_GB18030['\uFFE6']);
             Assert.Contains('中', EncodingExtend.CharSet_GBK);
             Assert.True(EncodingExtend.CharSet_GB18030.Count > EncodingExtend.CharSet_GBK.Count);
         }

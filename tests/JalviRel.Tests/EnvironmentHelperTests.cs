@@ -24,6 +24,16 @@ namespace JalviRel.Tests
                 EnvironmentHelper.AddToLibPath("/opt/jalvirel-lib");
                 EnvironmentHelper.AddToLibPath("/opt/jalvirel-lib");
                 Assert.Equal("/opt/jalvirel-lib:", Environment.GetEnvironmentVariable("LD_LIBRARY_PATH"));
+
+                string dir = Path.Combine(Path.GetTempPath(), "jalvirel-lib-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libJalviRel.Core.Native.so"), Path.Combine(dir, "libjalvirelpath.so"));
+                EnvironmentHelper.AddToLibPath(dir);
+                using (DllInvoker invoker = DllInvoker.GetDllInvoker("libjalvirelpath.so"))
+                {
+                    Assert.True(invoker.IsValid);
+                }
+                Directory.Delete(dir, true);
             }
             finally
             {

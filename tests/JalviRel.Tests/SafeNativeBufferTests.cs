@@ -28,6 +28,16 @@ namespace JalviRel.Tests
                 buffer.SetString("xy");
                 buffer.CopyTo(source.IntPtrValue, 2);
                 Assert.Equal("xycdefghij;k", source.ToString());
+                Assert.Equal(16, buffer.SetString("0123456789abcdef"));
+                Assert.Equal("0123456789abcdef", buffer.GetString());
+            }
+            using (var empty = new SafeNativeByteBuffer(EncodingExtend.GBK, 0))
+            using (var longer = new UnmanagedString("abcdef"))
+            using (var shorter = new UnmanagedString("xy"))
+            {
+                Assert.Equal(6, empty.CopyFrom(longer.IntPtrValue));
+                Assert.Equal(2, empty.CopyFrom(shorter.IntPtrValue));
+                Assert.Equal("xy", empty.GetString());
             }
         }
 

@@ -28,10 +28,14 @@ namespace JalviRel.Tests
                 buffer.CopyFrom("ab");
                 Assert.Equal(2, buffer.StringLength);
                 Assert.Equal("ab", buffer.ToString());
+                var bytes = new System.Collections.Generic.List<byte>();
+                buffer.CopyTo(bytes, 14, 8);
+                Assert.Equal(2, bytes.Count);
             }
             using (var text = new UnmanagedBuffer("x;y", Encoding.ASCII))
             {
                 Assert.Equal("x", text.GetString(0, 3, (byte)';', Encoding.ASCII));
+                Assert.Equal("", text.GetString(0, 3, (byte)'x', Encoding.ASCII));
                 Assert.Equal("y", text.GetString(2, Encoding.ASCII));
                 Assert.Equal(0, text.GetInt32(0));
             }
@@ -98,6 +102,12 @@ namespace JalviRel.Tests
                 Assert.Equal("中", UnmanagedStringBase.ToString(utf8.IntPtrValue, Encoding.UTF8, 3));
                 Assert.Equal(IntPtr.Zero, none.IntPtrValue);
                 Assert.Equal("", none.ToString());
+            }
+            using (var ansi = new UnmanagedString("ab"))
+            using (var utf16 = new UnmanagedStringBase("ab", Encoding.Unicode))
+            {
+                Assert.Equal("ab", UnmanagedStringBase.ToString(ansi.IntPtrValue, EncodingExtend.Default, 4));
+                Assert.Equal("ab", UnmanagedStringBase.ToString(utf16.IntPtrValue, Encoding.Unicode, 6));
             }
         }
 
