@@ -23,10 +23,10 @@ namespace JalviRel.Collections
         List<T> dataList;
         List<LockFreeCollectionItem> itemList;
         /// <summary>
-        /// While this event is set, no change is in progress. It is reset during Clear, Add and
-        /// Remove, and readers that call WaitForModify block until it is set again.
+        /// Clear, Add and Remove hold its write lock, so changes run one at a time; readers hold
+        /// its read lock from WaitForModify to ExitReadMode, so no change runs while they read.
         /// </summary>
-        ManualResetEventSlim nonModifyFlag;
+        ReaderWriterLockSlim modifyLock;
         Random random;
         
         #region StatusProperty
@@ -126,8 +126,7 @@ namespace JalviRel.Collections
         {
             dataList = new List<T>();
             itemList = new List<LockFreeCollectionItem>();
-            // Created set, so readers do not block before the first change.
-            nonModifyFlag = new ManualResetEventSlim(true);
+            modifyLock = new ReaderWriterLockSlim();
             random = new Random();
         }
 
@@ -135,7 +134,7 @@ namespace JalviRel.Collections
         {
             dataList = new List<T>(capacity);
             itemList = new List<LockFreeCollectionItem>(capacity);
-            nonModifyFlag = new ManualResetEventSlim(true);
+            modifyLock = new ReaderWriterLockSlim();
             random = new Random();
         }
 
@@ -172,17 +171,25 @@ namespace JalviRel.Collections
 
         protected void EnterModifyMode()
         {
-            nonModifyFlag.Reset();
+            modifyLock.EnterWriteLock();
         }
 
         protected void ExitModifyMode()
         {
-            nonModifyFlag.Set();
+            modifyLock.ExitWriteLock();
         }
 
+        /// <summary>
+        /// Waits until no change is in progress and keeps changes out until ExitReadMode.
+        /// </summary>
         protected void WaitForModify()
         {
-            nonModifyFlag.Wait();
+            modifyLock.EnterReadLock();
+        }
+
+        protected void ExitReadMode()
+        {
+            modifyLock.ExitReadLock();
         }
         #endregion
 
@@ -214,29 +221,47 @@ namespace JalviRel.Collections
         public IEnumerator<T> GetEnumerator()
         {
             WaitForModify();
-            // Returns the live List<T> enumerator. A later Add, Remove or Clear makes its next
-            // MoveNext throw InvalidOperationException.
-            return dataList.GetEnumerator();
+            try
+            {
+                // Enumerates a copy taken under the read lock, so a later Add, Remove or Clear
+                // does not affect it.
+                return dataList.ToList().GetEnumerator();
+            }
+            finally
+            {
+                ExitReadMode();
+            }
         }
 
         IEnumerator IEnumerable.GetEnumerator()
         {
-            WaitForModify();
-            return dataList.GetEnumerator();
+            return GetEnumerator();
         }
 
         public bool Contains(T item)
         {
             WaitForModify();
-
-            return dataList.Contains(item);
+            try
+            {
+                return dataList.Contains(item);
+            }
+            finally
+            {
+                ExitReadMode();
+            }
         }
 
         public void CopyTo(T[] array, int arrayIndex)
         {
             WaitForModify();
-
-            dataList.CopyTo(array, arrayIndex);
+            try
+            {
+                dataList.CopyTo(array, arrayIndex);
+            }
+            finally
+            {
+                ExitReadMode();
+            }
         }
 
         public bool Remove(T item)
@@ -293,10 +318,18 @@ namespace JalviRel.Collections
 
         public ILockFreeItem<T> GetItem(int index, int timeout)
         {
+            LockFreeCollectionItem item;
             WaitForModify();
-
-            // An index outside 0..Count-1 throws ArgumentOutOfRangeException before any waiting.
-            LockFreeCollectionItem item = itemList[index];
+            try
+            {
+                // An index outside 0..Count-1 throws ArgumentOutOfRangeException before any
+                // waiting.
+                item = itemList[index];
+            }
+            finally
+            {
+                ExitReadMode();
+            }
 
             // Throws after timeout + 1 failed attempts. For example, with timeout 0, one failure,
             // one sleep and t = 1 > 0 throws.
@@ -321,64 +354,73 @@ namespace JalviRel.Collections
 
         public ILockFreeItem<T> GetAvailableItem(int timeout)
         {
-            WaitForModify();
-
             int t = 0;
-            // Count is read once per call. When the pool is empty, Next(0, 0) returns 0, no loop
-            // visits an item, and the call sleeps through every round before throwing.
-            int count = itemList.Count;
             LockFreeCollectionItem item = null;
 
             while (t < timeout)
             {
-                // Each round visits every index exactly once, starting from a random point so
-                // callers spread over the pool. For count 5: endPos 2 scans 2,3,4,0,1, and endPos
-                // 3 scans 3,2,1,0,4.
-                int endPos = random.Next(0, count);
-
-                if (endPos % 2 == 0) // 짝수이면순차 탐색
+                WaitForModify();
+                try
                 {
-                    for (int i = endPos; i < count; ++i)
-                    {
-                        item = itemList[i];
+                    // Count is read each round under the read lock, so items added or removed
+                    // while the call waits are seen. When the pool is empty, Next(0, 0) returns 0,
+                    // no loop visits an item, and the call sleeps through every round before
+                    // throwing.
+                    int count = itemList.Count;
+                    // Each round visits every index exactly once, starting from a random point so
+                    // callers spread over the pool. For count 5: endPos 2 scans 2,3,4,0,1, and
+                    // endPos 3 scans 3,2,1,0,4.
+                    int endPos;
+                    lock (random) endPos = random.Next(0, count);
 
-                        if (item.TryLock())
+                    if (endPos % 2 == 0) // 짝수이면순차 탐색
+                    {
+                        for (int i = endPos; i < count; ++i)
                         {
-                            return item;
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return item;
+                            }
+                        }
+
+                        for (int i = 0; i < endPos; ++i)
+                        {
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return item;
+                            }
                         }
                     }
-
-                    for (int i = 0; i < endPos; ++i)
+                    else // 홀수이면 역순 탐색
                     {
-                        item = itemList[i];
-
-                        if (item.TryLock())
+                        for (int i = endPos; i >= 0; --i)
                         {
-                            return item;
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return item;
+                            }
+                        }
+
+                        for (int i = count - 1; i > endPos; --i)
+                        {
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return item;
+                            }
                         }
                     }
                 }
-                else // 홀수이면 역순 탐색
+                finally
                 {
-                    for (int i = endPos; i >= 0; --i)
-                    {
-                        item = itemList[i];
-
-                        if (item.TryLock())
-                        {
-                            return item;
-                        }
-                    }
-
-                    for (int i = count - 1; i > endPos; --i)
-                    {
-                        item = itemList[i];
-
-                        if (item.TryLock())
-                        {
-                            return item;
-                        }
-                    }
+                    ExitReadMode();
                 }
                 
                 // Reached only when every item was held during the whole pass. The timeout counts
@@ -401,61 +443,68 @@ namespace JalviRel.Collections
         /// </summary>
         public ILockFreeGuard<T> GetAvailableItemWithGuard(int timeout)
         {
-            WaitForModify();
-
             int t = 0;
-            int count = itemList.Count;
             LockFreeCollectionItem item = null;
 
             while (t < timeout)
             {
-                int endPos = random.Next(0, count);
-
-                if (endPos % 2 == 0) // 짝수이면순차 탐색
+                WaitForModify();
+                try
                 {
-                    for (int i = endPos; i < count; ++i)
-                    {
-                        item = itemList[i];
+                    int count = itemList.Count;
+                    int endPos;
+                    lock (random) endPos = random.Next(0, count);
 
-                        if (item.TryLock())
+                    if (endPos % 2 == 0) // 짝수이면순차 탐색
+                    {
+                        for (int i = endPos; i < count; ++i)
                         {
-                            // The guard is built only after TryLock succeeded, so disposing it
-                            // never releases an item this call did not claim.
-                            return new LockFreeGuard(item);
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                // The guard is built only after TryLock succeeded, so disposing it
+                                // never releases an item this call did not claim.
+                                return new LockFreeGuard(item);
+                            }
+                        }
+
+                        for (int i = 0; i < endPos; ++i)
+                        {
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return new LockFreeGuard(item);
+                            }
                         }
                     }
-
-                    for (int i = 0; i < endPos; ++i)
+                    else // 홀수이면 역순 탐색
                     {
-                        item = itemList[i];
-
-                        if (item.TryLock())
+                        for (int i = endPos; i >= 0; --i)
                         {
-                            return new LockFreeGuard(item);
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return new LockFreeGuard(item);
+                            }
+                        }
+
+                        for (int i = count - 1; i > endPos; --i)
+                        {
+                            item = itemList[i];
+
+                            if (item.TryLock())
+                            {
+                                return new LockFreeGuard(item);
+                            }
                         }
                     }
                 }
-                else // 홀수이면 역순 탐색
+                finally
                 {
-                    for (int i = endPos; i >= 0; --i)
-                    {
-                        item = itemList[i];
-
-                        if (item.TryLock())
-                        {
-                            return new LockFreeGuard(item);
-                        }
-                    }
-
-                    for (int i = count - 1; i > endPos; --i)
-                    {
-                        item = itemList[i];
-
-                        if (item.TryLock())
-                        {
-                            return new LockFreeGuard(item);
-                        }
-                    }
+                    ExitReadMode();
                 }
                 
                 Thread.Sleep(1);

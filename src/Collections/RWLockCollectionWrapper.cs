@@ -54,10 +54,18 @@ namespace JalviRel.Collections
 
         public virtual IEnumerator<T> GetEnumerator()
         {
-            // Because targetCollection is typed ICollection<T>, the ICollection overload is
-            // chosen, which copies into an array here. Enumeration then runs over that copy, and
-            // later changes do not affect it.
-            return new RWLockEnumerator<T>(this.targetCollection);            
+            try
+            {
+                this.ownerObj.EnterReadLock();
+                // Because targetCollection is typed ICollection<T>, the ICollection overload is
+                // chosen, which copies into an array under the owner's read lock. Enumeration then
+                // runs over that copy, and later changes do not affect it.
+                return new RWLockEnumerator<T>(this.targetCollection);
+            }
+            finally
+            {
+                this.ownerObj.ExitReadLock();
+            }
         }
 
         public virtual void Add(T item)

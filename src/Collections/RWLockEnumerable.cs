@@ -125,12 +125,16 @@ namespace JalviRel.Collections
             }
         }
 
+        /// <summary>
+        /// This and the other members that return a deferred sequence run it over a copy taken
+        /// under the read lock, so enumerating the result later never reads baseCollection.
+        /// </summary>
         public virtual IEnumerable<TSource> Concat(IEnumerable<TSource> second)
         {
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Concat(second);
+                return baseCollection.ToList().Concat(second);
             }
             finally
             {
@@ -202,7 +206,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Distinct();
+                return baseCollection.ToList().Distinct();
             }
             finally
             {
@@ -215,7 +219,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Distinct(comparer);
+                return baseCollection.ToList().Distinct(comparer);
             }
             finally
             {
@@ -254,7 +258,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Except(second);
+                return baseCollection.ToList().Except(second);
             }
             finally
             {
@@ -267,7 +271,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Except(second, comparer);
+                return baseCollection.ToList().Except(second, comparer);
             }
             finally
             {
@@ -385,7 +389,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, resultSelector);
+                return baseCollection.ToList().GroupBy(keySelector, resultSelector);
             }
             finally
             {
@@ -399,7 +403,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, resultSelector, comparer);
+                return baseCollection.ToList().GroupBy(keySelector, resultSelector, comparer);
             }
             finally
             {
@@ -413,7 +417,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, elementSelector, resultSelector);
+                return baseCollection.ToList().GroupBy(keySelector, elementSelector, resultSelector);
             }
             finally
             {
@@ -428,7 +432,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, elementSelector, resultSelector, comparer);
+                return baseCollection.ToList().GroupBy(keySelector, elementSelector, resultSelector, comparer);
             }
             finally
             {
@@ -441,7 +445,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector);
+                return baseCollection.ToList().GroupBy(keySelector);
             }
             finally
             {
@@ -455,7 +459,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, comparer);
+                return baseCollection.ToList().GroupBy(keySelector, comparer);
             }
             finally
             {
@@ -469,7 +473,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, elementSelector);
+                return baseCollection.ToList().GroupBy(keySelector, elementSelector);
             }
             finally
             {
@@ -483,7 +487,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.GroupBy(keySelector, elementSelector, comparer);
+                return baseCollection.ToList().GroupBy(keySelector, elementSelector, comparer);
             }
             finally
             {
@@ -496,7 +500,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Intersect(second);
+                return baseCollection.ToList().Intersect(second);
             }
             finally
             {
@@ -509,7 +513,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Intersect(second, comparer);
+                return baseCollection.ToList().Intersect(second, comparer);
             }
             finally
             {
@@ -524,7 +528,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Join(inner, outerKeySelector, innerKeySelector, resultSelector);
+                return baseCollection.ToList().Join(inner, outerKeySelector, innerKeySelector, resultSelector);
             }
             finally
             {
@@ -539,7 +543,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Join(inner, outerKeySelector, innerKeySelector, resultSelector, comparer);
+                return baseCollection.ToList().Join(inner, outerKeySelector, innerKeySelector, resultSelector, comparer);
             }
             finally
             {
@@ -604,7 +608,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.OrderBy(keySelector);
+                return baseCollection.ToList().OrderBy(keySelector);
             }
             finally
             {
@@ -618,7 +622,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.OrderBy(keySelector, comparer);
+                return baseCollection.ToList().OrderBy(keySelector, comparer);
             }
             finally
             {
@@ -631,7 +635,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.OrderByDescending(keySelector);
+                return baseCollection.ToList().OrderByDescending(keySelector);
             }
             finally
             {
@@ -645,7 +649,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.OrderByDescending(keySelector, comparer);
+                return baseCollection.ToList().OrderByDescending(keySelector, comparer);
             }
             finally
             {
@@ -658,7 +662,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Select(selector);
+                return baseCollection.ToList().Select(selector);
             }
             finally
             {
@@ -671,7 +675,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Select(selector);
+                return baseCollection.ToList().Select(selector);
             }
             finally
             {
@@ -684,7 +688,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.SelectMany(selector);
+                return baseCollection.ToList().SelectMany(selector);
             }
             finally
             {
@@ -697,7 +701,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.SelectMany(selector);
+                return baseCollection.ToList().SelectMany(selector);
             }
             finally
             {
@@ -762,7 +766,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Union(second);
+                return baseCollection.ToList().Union(second);
             }
             finally
             {
@@ -775,7 +779,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                return baseCollection.Union(second, comparer);
+                return baseCollection.ToList().Union(second, comparer);
             }
             finally
             {

@@ -1,4 +1,6 @@
 using System;
+using System.Linq;
+using System.Threading.Tasks;
 using JalviRel.Collections;
 using Xunit;
 
@@ -42,6 +44,28 @@ namespace JalviRel.Tests
             pool.Clear();
             Assert.Empty(pool);
             Assert.Throws<TimeoutException>(() => pool.GetAvailableItemWithGuard(2));
+        }
+
+        [Fact]
+        public void ChangesFromSeveralThreadsKeepTheItemsInStepWhileOthersTakeThem()
+        {
+            var pool = new LockFreeCollection<int> { -1 };
+            var changers = Enumerable.Range(0, 3).Select(t => Task.Run(() =>
+            {
+                for (int i = 0; i < 5000; i++)
+                {
+                    pool.Add(i);
+                    pool.Remove(i);
+                }
+            })).ToArray();
+            var taker = Task.Run(() =>
+            {
+                for (int i = 0; i < 5000; i++)
+                    using (pool.GetAvailableItemWithGuard(1000)) { }
+            });
+            Assert.True(Task.WhenAll(changers.Concat(new[] { taker })).Wait(30000));
+            Assert.Equal(new[] { -1 }, pool);
+            Assert.Equal(-1, pool.GetItem(0, 10).Data);
         }
     }
 }

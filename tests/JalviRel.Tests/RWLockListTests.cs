@@ -34,6 +34,14 @@ namespace JalviRel.Tests
             list.Sort();
             Assert.Equal(new[] { 2, 3 }, list.ToList());
 
+            var doubled = list.Select(x => x * 2);
+            var descending = list.OrderByDescending(x => x);
+            var groups = list.GroupBy(x => x);
+            list.Add(5);
+            Assert.Equal(new[] { 4, 6 }, doubled);
+            Assert.Equal(new[] { 3, 2 }, descending);
+            Assert.Equal(2, groups.Count());
+
             int value;
             Assert.False(list.TryGet(5, out value));
             Assert.True(list.TryGet(1, out value) && value == 3);
@@ -78,7 +86,9 @@ namespace JalviRel.Tests
             using (owner.GetWriteLockGuard())
             {
                 adder = Task.Run(() => wrapper.Add("c"));
+                var reader = Task.Run(() => wrapper.Select(s => s).ToList());
                 Assert.False(adder.Wait(100));
+                Assert.False(reader.IsCompleted);
             }
             Assert.True(adder.Wait(5000));
             Assert.Equal(2, wrapper.Count);
