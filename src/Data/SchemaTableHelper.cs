@@ -188,7 +188,8 @@ namespace JalviRel.Data
             var columnOrdinal = new DataColumn(SchemaTableColumn.ColumnOrdinal, typeof(int));
             columnOrdinal.DefaultValue = 0;
             var columnSize = new DataColumn(SchemaTableColumn.ColumnSize, typeof(int));
-            var numericPrecision = new DataColumn(SchemaTableColumn.NumericPrecision, typeof(short));
+            // Precision can take the width, up to 65535, so it is stored as int like the size.
+            var numericPrecision = new DataColumn(SchemaTableColumn.NumericPrecision, typeof(int));
             var numericScale = new DataColumn(SchemaTableColumn.NumericScale, typeof(short));
             var dataType = new DataColumn(SchemaTableColumn.DataType, typeof(Type));
             var providerSpecificDataType = new DataColumn(SchemaTableOptionalColumn.ProviderSpecificDataType, typeof(Type));

@@ -153,8 +153,10 @@ namespace JalviRel.Data
 
         /// <summary>
         /// 标准类型
+        /// <remarks>A runtime Type is no data contract type, so it is not serialized; the Type
+        /// setter gives it again when the field is read back.</remarks>
         /// </summary>
-        [DataMember]
+        [IgnoreDataMember]
         public virtual Type StandardType
         {
             get { return this._standardType; }

@@ -1,12 +1,14 @@
 using System;
+using System.Runtime.Serialization;
 
 namespace JalviRel.Data
 {
     /// <summary>
     /// A fixed set of shared instances, compared by reference; the protected constructor lets
-    /// subclasses add more.
+    /// subclasses add more. A serialized instance is read back as the shared one of its name.
     /// </summary>
-    public class TableFieldType
+    [DataContract]
+    public class TableFieldType : IObjectReference
     {
         /// <summary>
         /// These singletons are what make the == checks against Number, String, Float and General
@@ -16,6 +18,7 @@ namespace JalviRel.Data
         private static readonly TableFieldType typeString = new TableFieldType("String");
         private static readonly TableFieldType typeFloat = new TableFieldType("Float");
         private static readonly TableFieldType typeGeneral = new TableFieldType("General");
+        [DataMember]
         private string typeValue;
         protected TableFieldType(string value)
         {
@@ -28,6 +31,15 @@ namespace JalviRel.Data
         public override string ToString()
         {
             return typeValue;
+        }
+
+        object IObjectReference.GetRealObject(StreamingContext context)
+        {
+            foreach (var shared in new[] { typeNumber, typeString, typeFloat, typeGeneral })
+            {
+                if (shared.typeValue == typeValue) return shared;
+            }
+            return this;
         }
 
         public static TableFieldType Number

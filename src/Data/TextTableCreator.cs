@@ -216,14 +216,16 @@ namespace JalviRel.Data {
                 this.unsavedCount++;
             } else {
                 StringBuilder sb = new StringBuilder(64 * 1024);
+                var columnArray = this.columnList.ToArray();
                 for (int ix = 0; ix < this.bufferRowCount; ix++) {
                     ITextRow row = this.rowBuffer[ix];
                     row.CreateFormattedString(sb);
                     sb.AppendLine();
+                    // A written slot gets a new empty row, so fields the next batch leaves unset
+                    // are written as empty.
+                    this.rowBuffer[ix] = CreateRow(ix, columnArray);
                 }
                 this.fileWriter.Write(sb.ToString());
-                // The row objects are reused, and their stale values stay in place until they are
-                // overwritten.
                 this.currBufferIndex = -1;
                 this.unsavedCount = 0;
             }

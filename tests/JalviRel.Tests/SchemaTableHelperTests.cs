@@ -57,6 +57,7 @@ namespace JalviRel.Tests
                 new TableFieldInfo { Name = "Name", Type = TableFieldType.String, Width = 10 },
                 new TableFieldInfo { Name = "Qty", Type = TableFieldType.Number, Width = 5, Precision = 5 },
                 new TableFieldInfo { Name = "Price", Type = TableFieldType.Float, Width = 12, Precision = 10, Scale = 2 },
+                new TableFieldInfo { Name = "Text", Width = TableFieldInfo.MaxWidth },
             };
             var schema = SchemaTableHelper.CreateSchemaTable(fields);
 

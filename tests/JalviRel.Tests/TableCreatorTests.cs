@@ -67,17 +67,21 @@ namespace JalviRel.Tests
             var creator = new CSVTableCreator(path, 2);
             creator.BeginAddField();
             creator.AddField("Code", TableFieldType.String, 3, 0, 0);
+            creator.AddField("Note", TableFieldType.String, 2, 0, 0);
             creator.EndAddField();
             for (int i = 0; i < 5; i++)
             {
                 creator.AddValue(0, "R" + i + "xyz");
+                if (i < 2)
+                    creator.AddValue(1, "n" + i);
                 creator.Post();
                 creator.Next();
             }
             creator.Save();
             creator.Dispose();
 
-            Assert.Equal(new[] { "\"Code\"", "\"R0x\"", "\"R1x\"", "\"R2x\"", "\"R3x\"", "\"R4x\"" }, File.ReadAllLines(path));
+            Assert.Equal(new[] { "\"Code\",\"Note\"", "\"R0x\",\"n0\"", "\"R1x\",\"n1\"", "\"R2x\",\"\"", "\"R3x\",\"\"", "\"R4x\",\"\"" },
+                File.ReadAllLines(path));
         }
 
         [Fact]

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Runtime.Serialization;
 using JalviRel.Data;
 using Xunit;
 
@@ -33,6 +35,16 @@ namespace JalviRel.Tests
             field.Type = TableFieldType.String;
             Assert.False(field.IsNumeric);
             Assert.Equal(typeof(string), field.StandardType);
+
+            field.Type = TableFieldType.Number;
+            var serializer = new DataContractSerializer(typeof(TableFieldInfo));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, field);
+                stream.Position = 0;
+                var back = (TableFieldInfo)serializer.ReadObject(stream);
+                Assert.Equal(new object[] { TableFieldType.Number, typeof(int), true }, new object[] { back.Type, back.StandardType, back.IsNumeric });
+            }
         }
     }
 }
