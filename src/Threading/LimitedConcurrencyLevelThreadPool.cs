@@ -163,7 +163,8 @@ namespace JalviRel.Threading
         }
         /// <summary>
         /// Takes the first idle worker. If none is free, the job is queued, returns false here, and
-        /// is run later from OnJobFinished.
+        /// is run later from OnJobFinished. A worker that finished before the job was queued found
+        /// the queue empty, so idle workers are offered the queue once more after queuing.
         /// </summary>
         private bool TryRunSingleJob(ThreadPoolJobInfo jobInfo)
         {
@@ -176,6 +177,13 @@ namespace JalviRel.Threading
                 }
             }
             this._waitJobList.Enqueue(jobInfo);
+            foreach (var item in tmpDataList)
+            {
+                if (!item.Used.Get())
+                {
+                    this.OnJobFinished(item);
+                }
+            }
             return false;
         }
         /// <summary>

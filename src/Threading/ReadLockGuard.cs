@@ -30,10 +30,12 @@ namespace JalviRel.Threading
         {
             if (this._disposed)
                 return;
+            // A reader-writer lock can only be exited by the thread that entered it, so the
+            // finalizer thread leaves it alone.
             if (disposing)
             {
+                this.Free();
             }
-            this.Free();
             this._disposed = true;
         }
         /// <summary>

@@ -159,14 +159,15 @@ namespace JalviRel.Threading
             }
         }
         /// <summary>
-        /// Returns the pool's threads to the bag and lowers the used count once per thread.
+        /// Returns the pool's threads to the bag and lowers the used count once per thread; after
+        /// the manager is disposed, the threads are disposed instead.
         /// </summary>
         internal void ReleaseThreadPool(LimitedConcurrencyLevelThreadPool threadPool) 
         {
             var tmpList = threadPool.ReturnDataList();
             foreach (var item in tmpList)
             {
-                this._threadDataList.Add(item);
+                if (this.disposedValue) item.Dispose(); else this._threadDataList.Add(item);
                 Interlocked.Decrement(ref this._usedThreadCount);
             }
         }

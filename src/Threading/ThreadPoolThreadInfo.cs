@@ -44,13 +44,19 @@ namespace JalviRel.Threading
                 // its next check before the event is disposed.
                 this._disposing = true;
                 this._manualResetEvent.Set();
-                if (this._innerThread != null)
+                try
                 {
-                    this._innerThread.Wait();
+                    // Wait rethrows the exception of a job that ended the loop without a handler.
+                    if (this._innerThread != null)
+                    {
+                        this._innerThread.Wait();
+                    }
                 }
-                this._manualResetEvent.Dispose();
-
-                disposedValue = true;
+                finally
+                {
+                    this._manualResetEvent.Dispose();
+                    disposedValue = true;
+                }
             }
         }
 
