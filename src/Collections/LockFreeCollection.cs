@@ -225,7 +225,7 @@ namespace JalviRel.Collections
             {
                 // Enumerates a copy taken under the read lock, so a later Add, Remove or Clear
                 // does not affect it.
-                return dataList.ToList().GetEnumerator();
+                return new RWLockEnumerator<T>(dataList);
             }
             finally
             {
