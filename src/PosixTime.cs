@@ -46,9 +46,8 @@ namespace JalviRel
 		{
 			get
 			{
-				// Ticks are 100 ns, so 10,000,000 make one second. Integer division truncates
-				// toward zero, so 1.5 s before the epoch gives -1.
-				return (long)(this.timeValue - beginDateUTC).Ticks / 10000000L;
+				// Integer division truncates toward zero, so 1.5 s before the epoch gives -1.
+				return (this.timeValue - beginDateUTC).Ticks / TimeSpan.TicksPerSecond;
 			}
 		}
 

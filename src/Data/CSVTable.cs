@@ -36,7 +36,7 @@ namespace JalviRel.Data
                 {
                     name = name.Substring(1, name.Length - 2);
                 }
-                tempFields.Add(new Data.TextField() { Name = name, Width = 65535, Index = i, SplitChar = ',', ValueEnclosedChar = '\"' });
+                tempFields.Add(new TextField() { Name = name, Width = TableFieldInfo.MaxWidth, Index = i, SplitChar = ',', ValueEnclosedChar = '\"' });
             }
             this.Fields = tempFields;
         }

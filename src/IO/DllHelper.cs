@@ -71,8 +71,8 @@ namespace JalviRel.IO
                 if (Runtime.InteropServices.Linux.Interop.JalviRel_Core.LibraryHelper_Load(pLib, tmpFilePath.IntPtrValue, ref tmpParserErrorCode, tmpErrInfo.IntPtrValue, (int)tmpErrInfo.TotalLength - 1)) 
                 {
                     int tmpArchType = Runtime.InteropServices.Linux.Interop.JalviRel_Core.LibraryHelper_GetArchType(pLib);
-                    // Only an architecture type of 2 is reported as 64-bit.
-                    return tmpArchType == 2;
+                    // Only the ELF class ELFCLASS64 is reported as 64-bit.
+                    return tmpArchType == Runtime.InteropServices.Linux.Interop.ELFCLASS64;
                 }
                 else
                 {
