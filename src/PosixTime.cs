@@ -57,7 +57,7 @@ namespace JalviRel
 		/// <param name="value">表示到1970年1月1日0:00:00 UTC的秒数</param>
 		public PosixTime(long value)
 		{
-			timeValue = beginDateUTC.AddSeconds((double)value);
+			timeValue = beginDateUTC.AddSeconds(value);
 		}
 
 		/// <summary>

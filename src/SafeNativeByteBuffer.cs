@@ -30,7 +30,7 @@ namespace JalviRel
         {
             this.encoding = encoding;
 
-            nativePointer = (byte*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (byte*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -62,7 +62,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (byte*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (byte*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

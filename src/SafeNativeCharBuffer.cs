@@ -23,7 +23,7 @@ namespace JalviRel
         public unsafe SafeNativeCharBuffer(int length)
             : base(length)
         {
-            nativePointer = (char*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (char*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -31,7 +31,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (char*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (char*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

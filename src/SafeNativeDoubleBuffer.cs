@@ -20,7 +20,7 @@ namespace JalviRel
         public unsafe SafeNativeDoubleBuffer(int length)
             : base(length)
         {
-            nativePointer = (double*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (double*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -31,7 +31,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (double*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (double*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

@@ -20,7 +20,7 @@ namespace JalviRel
         public unsafe SafeNativeIntBuffer(int length)
             : base(length)
         {
-            nativePointer = (int*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (int*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -31,7 +31,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (int*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (int*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

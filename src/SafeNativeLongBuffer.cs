@@ -20,7 +20,7 @@ namespace JalviRel
         public unsafe SafeNativeLongBuffer(int length)
             : base(length)
         {
-            nativePointer = (long*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (long*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -31,7 +31,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (long*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (long*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

@@ -23,7 +23,7 @@ namespace JalviRel
         public unsafe SafeNativePointerBuffer(int length)
             : base(length)
         {
-            nativePointer = (IntPtr*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (IntPtr*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -34,7 +34,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (IntPtr*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (IntPtr*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

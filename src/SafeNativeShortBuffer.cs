@@ -24,7 +24,7 @@ namespace JalviRel
         public unsafe SafeNativeShortBuffer(int length)
             : base(length)
         {
-            nativePointer = (short*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (short*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + length;
         }
 
@@ -35,7 +35,7 @@ namespace JalviRel
         {
             base.SetLength(newLength);
 
-            nativePointer = (short*)((IntPtr)NativeIntPtr).ToPointer();
+            nativePointer = (short*)NativeIntPtr.ToPointer();
             nativePointerEnd = nativePointer + newLength;
         }
 

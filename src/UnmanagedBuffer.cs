@@ -575,21 +575,21 @@ namespace JalviRel
             // the digits makes the result 0.
             while (ppos < len)
             {
-                if (bufPtr[ppos] >= (byte)'0' && bufPtr[ppos] <= (byte)'9') //数字
+                if (bufPtr[ppos] >= '0' && bufPtr[ppos] <= '9') //数字
                     break;
-                else if (bufPtr[ppos] == (byte)'-')
+                else if (bufPtr[ppos] == '-')
                 {
                     bret = true;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)'+')
+                else if (bufPtr[ppos] == '+')
                 {
                     bret = false;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)' ')
+                else if (bufPtr[ppos] == ' ')
                     ppos++;
                 else
                     return 0;
@@ -598,9 +598,9 @@ namespace JalviRel
             // whole result 0, e.g. " -42 " gives -42 and "12a" gives 0. Overflow is not detected.
             for (int i = ppos; i < len; i++)
             {
-                if (bufPtr[i] >= (byte)'0' && bufPtr[i] <= (byte)'9') //数字
-                    retvalue = retvalue * 10 + (bufPtr[i] - (byte)'0');
-                else if (bufPtr[i] == (byte)' ')
+                if (bufPtr[i] >= '0' && bufPtr[i] <= '9') //数字
+                    retvalue = retvalue * 10 + (bufPtr[i] - '0');
+                else if (bufPtr[i] == ' ')
                     break;
                 else
                     return 0;
@@ -627,21 +627,21 @@ namespace JalviRel
             int ppos = offset;
             while (ppos < len)
             {
-                if (bufPtr[ppos] >= (byte)'0' && bufPtr[ppos] <= (byte)'9') //数字
+                if (bufPtr[ppos] >= '0' && bufPtr[ppos] <= '9') //数字
                     break;
-                else if (bufPtr[ppos] == (byte)'-')
+                else if (bufPtr[ppos] == '-')
                 {
                     bret = true;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)'+')
+                else if (bufPtr[ppos] == '+')
                 {
                     bret = false;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)' ')
+                else if (bufPtr[ppos] == ' ')
                     ppos++;
                 else
                     return 0;
@@ -650,9 +650,9 @@ namespace JalviRel
             // detected.
             for (int i = ppos; i < len; i++)
             {
-                if (bufPtr[i] >= (byte)'0' && bufPtr[i] <= (byte)'9') //数字
-                    retvalue = retvalue * 10 + (bufPtr[i] - (byte)'0');
-                else if (bufPtr[i] == (byte)' ')
+                if (bufPtr[i] >= '0' && bufPtr[i] <= '9') //数字
+                    retvalue = retvalue * 10 + (bufPtr[i] - '0');
+                else if (bufPtr[i] == ' ')
                     break;
                 else
                     return 0;
@@ -717,7 +717,7 @@ namespace JalviRel
         /// <returns></returns>
         public string GetString(int offset)
         {
-            return GetString(offset, this.bufLength, (byte)0, EncodingExtend.Default);
+            return GetString(offset, this.bufLength, 0, EncodingExtend.Default);
         }
 
         /// <summary>
@@ -728,7 +728,7 @@ namespace JalviRel
         /// <returns></returns>
         public string GetString(int offset, Encoding encoding)
         {
-            return GetString(offset, this.bufLength, (byte)0, encoding);
+            return GetString(offset, this.bufLength, 0, encoding);
         }
 
 
@@ -827,21 +827,21 @@ namespace JalviRel
             // zero integer part.
             while (ppos < len)
             {
-                if (bufPtr[ppos] >= (byte)'0' && bufPtr[ppos] <= (byte)'9') //数字
+                if (bufPtr[ppos] >= '0' && bufPtr[ppos] <= '9') //数字
                     break;
-                else if (bufPtr[ppos] == (byte)'-')
+                else if (bufPtr[ppos] == '-')
                 {
                     bret = true;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)'+')
+                else if (bufPtr[ppos] == '+')
                 {
                     bret = false;
                     ppos++;
                     break;
                 }
-                else if (bufPtr[ppos] == (byte)' ')
+                else if (bufPtr[ppos] == ' ')
                     ppos++;
                 else if (bufPtr[ppos] == '.')
                 {
@@ -856,15 +856,15 @@ namespace JalviRel
             {
                 for (int i = ppos; i < len; i++)
                 {
-                    if (bufPtr[i] >= (byte)'0' && bufPtr[i] <= (byte)'9') //数字
-                        retvalue = retvalue * 10 + (bufPtr[i] - (byte)'0');
-                    else if (bufPtr[i] == (byte)'.')
+                    if (bufPtr[i] >= '0' && bufPtr[i] <= '9') //数字
+                        retvalue = retvalue * 10 + (bufPtr[i] - '0');
+                    else if (bufPtr[i] == '.')
                     {
                         ppos = i;
                         bDot = true;
                         break;
                     }
-                    else if (bufPtr[i] == (byte)' ')
+                    else if (bufPtr[i] == ' ')
                         break;
                     else
                         return 0;
@@ -876,9 +876,9 @@ namespace JalviRel
                 ppos++;
                 for (int i = ppos; i < len; i++)
                 {
-                    if (bufPtr[i] >= (byte)'0' && bufPtr[i] <= (byte)'9') //数字
-                        dotvalue += (bufPtr[i] - (byte)'0') * Math.Pow(10, bitlen * (-1));
-                    else if (bufPtr[i] == (byte)' ')
+                    if (bufPtr[i] >= '0' && bufPtr[i] <= '9') //数字
+                        dotvalue += (bufPtr[i] - '0') * Math.Pow(10, bitlen * (-1));
+                    else if (bufPtr[i] == ' ')
                         break;
                     else
                         return 0;

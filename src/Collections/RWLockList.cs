@@ -204,7 +204,7 @@ namespace JalviRel.Collections
                 // The callback receives the list itself as read-only and may read neighbouring
                 // elements while the lock is held; it must not keep that reference after
                 // returning.
-                IReadOnlyList<T> local = (IReadOnlyList<T>)baseCollection;
+                IReadOnlyList<T> local = baseCollection;
                 foreach (T t in baseCollection)
                     action(local, t, arg1);
             }
@@ -241,7 +241,7 @@ namespace JalviRel.Collections
             try
             {
                 collectionLock.EnterReadLock();
-                IReadOnlyList<T> local = (IReadOnlyList<T>)baseCollection;
+                IReadOnlyList<T> local = baseCollection;
                 foreach (T t in baseCollection)
                     action(local, t, arg1, arg2);
             }

@@ -26,7 +26,7 @@ namespace JalviRel.IO
 
                 // The length passed is one byte short of the buffer, e.g. 511 of 512. On failure,
                 // the buffer text and the error code go into the IOException.
-                if (Runtime.InteropServices.Windows.Interop.JalviRel_Core.LibraryHelper_Load(pLib, tmpFilePath.IntPtrValue, ref tmpParserErrorCode, tmpErrInfo.IntPtrValue, (int)tmpErrInfo.TotalLength - 1))
+                if (Runtime.InteropServices.Windows.Interop.JalviRel_Core.LibraryHelper_Load(pLib, tmpFilePath.IntPtrValue, ref tmpParserErrorCode, tmpErrInfo.IntPtrValue, tmpErrInfo.TotalLength - 1))
                 {
                     int tmpArchType = Runtime.InteropServices.Windows.Interop.JalviRel_Core.LibraryHelper_GetArchType(pLib);
                     // Only these architecture codes count as 64-bit, and any other value from a
@@ -68,7 +68,7 @@ namespace JalviRel.IO
 
                 UnmanagedBuffer tmpErrInfo = new UnmanagedBuffer(512);
 
-                if (Runtime.InteropServices.Linux.Interop.JalviRel_Core.LibraryHelper_Load(pLib, tmpFilePath.IntPtrValue, ref tmpParserErrorCode, tmpErrInfo.IntPtrValue, (int)tmpErrInfo.TotalLength - 1)) 
+                if (Runtime.InteropServices.Linux.Interop.JalviRel_Core.LibraryHelper_Load(pLib, tmpFilePath.IntPtrValue, ref tmpParserErrorCode, tmpErrInfo.IntPtrValue, tmpErrInfo.TotalLength - 1)) 
                 {
                     int tmpArchType = Runtime.InteropServices.Linux.Interop.JalviRel_Core.LibraryHelper_GetArchType(pLib);
                     // Only the ELF class ELFCLASS64 is reported as 64-bit.

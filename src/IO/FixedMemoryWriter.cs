@@ -27,11 +27,11 @@ namespace JalviRel.IO
         /// </summary>
         public override void WriteString(string str, Encoding encoding)
         {
-            this.Position += encoding.GetBytes(str, 0, str.Length, this.GetBuffer(), (int)this.Position);
+            this.Position += encoding.GetBytes(str, 0, str.Length, this.GetBuffer(), this.Position);
         }
         public override void WriteString(string str, int charIndex, int charCount, Encoding encoding)
         {
-            this.Position += encoding.GetBytes(str, charIndex, charCount, this.GetBuffer(), (int)this.Position);
+            this.Position += encoding.GetBytes(str, charIndex, charCount, this.GetBuffer(), this.Position);
         }
         #endregion
     }
