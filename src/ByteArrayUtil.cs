@@ -310,9 +310,8 @@ namespace JalviRel
 
             // 去掉左右两边的无用垃圾
             int startPos = offset;
-            int validCount = 0;
             // A count of 0 means parse to the end of the buffer.
-            validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
+            int validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
 
             // 指定数组都是无用垃圾
             if (validCount == 0)
@@ -391,8 +390,7 @@ namespace JalviRel
 
             // 去掉左右两边的无用垃圾
             int startPos = offset;
-            int validCount = 0;
-            validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
+            int validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
 
             // 指定数组都是无用垃圾
             if (validCount == 0)
@@ -471,8 +469,7 @@ namespace JalviRel
 
             // 去掉左右两边的无用垃圾
             int startPos = offset;
-            int validCount = 0;
-            validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
+            int validCount = TrimArray(buf, ref startPos, count > 0 ? count : buf.Length - offset);
 
             // 指定数组都是无用垃圾
             if (validCount == 0)

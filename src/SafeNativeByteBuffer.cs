@@ -94,8 +94,7 @@ namespace JalviRel
             }
 
             *buffer = 0;
-            int length = (int)(buffer - nativePointer);
-            return length;
+            return (int)(buffer - nativePointer);
         }
 
         /// <summary>

@@ -58,8 +58,7 @@ namespace JalviRel
                 buffer += 1;
             }
 
-            int length = (int)(buffer - nativePointer);
-            return length;
+            return (int)(buffer - nativePointer);
         }
 
         #region ISafeNativeBuffer 成员

@@ -181,10 +181,8 @@ namespace JalviRel.IO
             stream.Seek(0, SeekOrigin.Begin);
 
             var buffer = new byte[bufferLen];
-            var readLen = 0;
-            var currPos = 0L;
-            currPos = stream.Position;
-            readLen = stream.Read(buffer, 0, buffer.Length);
+            var currPos = stream.Position;
+            var readLen = stream.Read(buffer, 0, buffer.Length);
             if (readLen > 0)
             {
                 for (int i = 0; i < readLen; i++)
@@ -237,8 +235,7 @@ namespace JalviRel.IO
         /// </summary>
         public static int GetTextFileLineCount(string filePath)
         {
-            var tmpResult = GetTextFileLinePosition(filePath);
-            return tmpResult.Count;
+            return GetTextFileLinePosition(filePath).Count;
         }
         /// <summary>
         /// Copies when the destination is missing, differs in length, or is older than the source,

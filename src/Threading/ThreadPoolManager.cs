@@ -150,8 +150,7 @@ namespace JalviRel.Threading
             // The list is empty here only when creation is disabled and no idle thread matched.
             if (tmpList.Count > 0)
             {
-                var tmpTPool = new LimitedConcurrencyLevelThreadPool(this, tmpList, threadPriority);
-                return tmpTPool;
+                return new LimitedConcurrencyLevelThreadPool(this, tmpList, threadPriority);
             }
             else 
             {

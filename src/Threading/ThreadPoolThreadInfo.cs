@@ -131,8 +131,7 @@ namespace JalviRel.Threading
         /// </summary>
         internal bool TryToUse(ThreadPoolJobInfo jobInfo)
         {
-            var tmpUsed = this.Used.CompareExchange(true, false);
-            if (tmpUsed)
+            if (this.Used.CompareExchange(true, false))
                 return false;
 
             this._currJobInfo = jobInfo;

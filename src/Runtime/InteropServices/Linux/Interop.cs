@@ -32,8 +32,7 @@ namespace JalviRel.Runtime.InteropServices.Linux
             var ptr = libc.strerror(errCode);
             // Returns null if the pointer is zero; the text is decoded as ANSI in the current
             // locale.
-            string Info = Marshal.PtrToStringAnsi(ptr);
-            return Info;
+            return Marshal.PtrToStringAnsi(ptr);
         }
         internal class libc
         {
