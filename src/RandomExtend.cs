@@ -29,63 +29,63 @@ namespace JalviRel
         /// </summary>
         static RandomExtend()
         {
-            var tempList = new List<char>();
+            var charOrNumList = new List<char>();
             for (Char character = 'A'; character <= 'Z'; character++)
             {
-                tempList.Add(character);
+                charOrNumList.Add(character);
             }
 
             for (Char character = 'a'; character <= 'z'; character++)
             {
-                tempList.Add(character);
+                charOrNumList.Add(character);
             }
 
             for (Char character = '0'; character <= '9'; character++)
             {
-                tempList.Add(character);
+                charOrNumList.Add(character);
             }
 
-            charSet_CharOrNum = tempList;
+            charSet_CharOrNum = charOrNumList;
 
-            var tempList2 = new List<char>();
+            var charList = new List<char>();
             for (Char character = 'A'; character <= 'Z'; character++)
             {
-                tempList2.Add(character);
+                charList.Add(character);
             }
 
             for (Char character = 'a'; character <= 'z'; character++)
             {
-                tempList2.Add(character);
+                charList.Add(character);
             }
 
-            charSet_Char = tempList2;
+            charSet_Char = charList;
 
-            var tempList3 = new List<char>();
+            var upperCharOrNumList = new List<char>();
             for (Char character = 'A'; character <= 'Z'; character++)
             {
-                tempList3.Add(character);
+                upperCharOrNumList.Add(character);
             }
 
             for (Char character = '0'; character <= '9'; character++)
             {
-                tempList3.Add(character);
+                upperCharOrNumList.Add(character);
             }
 
-            charSet_UpperCharOrNum = tempList3;
+            charSet_UpperCharOrNum = upperCharOrNumList;
 
-            var tempList4 = new List<char>();
+            var lowerCharOrNumList = new List<char>();
 
             for (Char character = 'a'; character <= 'z'; character++)
             {
-                tempList4.Add(character);
+                lowerCharOrNumList.Add(character);
             }
 
             for (Char character = '0'; character <= '9'; character++)
             {
-                tempList4.Add(character);
+                lowerCharOrNumList.Add(character);
             }
 
-            charSet_LowerCharOrNum = tempList4;
+            charSet_LowerCharOrNum = lowerCharOrNumList;
         }
 
         /// <summary> 随机字符构建器 </summary>

@@ -476,10 +476,10 @@ namespace JalviRel
             if (pos >= bufLength)
                 return;
             int toCopyLenRange = bufLength - pos;
-            int toCopylen = toCopyLenRange > count ? count : toCopyLenRange;
-            if (toCopylen > 0)
+            int toCopyLen = toCopyLenRange > count ? count : toCopyLenRange;
+            if (toCopyLen > 0)
             {
-                Memset(bufPtr + pos, value, toCopylen);
+                Memset(bufPtr + pos, value, toCopyLen);
             }
         }
 
@@ -569,7 +569,7 @@ namespace JalviRel
 
             int len = this.bufLength;
             int retvalue = 0;
-            bool bret = false;
+            bool negative = false;
             int ppos = offset;
             // Leading spaces are skipped and at most one sign is taken; any other character before
             // the digits makes the result 0.
@@ -579,13 +579,13 @@ namespace JalviRel
                     break;
                 else if (bufPtr[ppos] == '-')
                 {
-                    bret = true;
+                    negative = true;
                     ppos++;
                     break;
                 }
                 else if (bufPtr[ppos] == '+')
                 {
-                    bret = false;
+                    negative = false;
                     ppos++;
                     break;
                 }
@@ -605,7 +605,7 @@ namespace JalviRel
                 else
                     return 0;
             }
-            if (bret)
+            if (negative)
                 retvalue *= -1;
             return retvalue;
         }
@@ -623,7 +623,7 @@ namespace JalviRel
 
             int len = this.bufLength;
             Int64 retvalue = 0;
-            bool bret = false;
+            bool negative = false;
             int ppos = offset;
             while (ppos < len)
             {
@@ -631,13 +631,13 @@ namespace JalviRel
                     break;
                 else if (bufPtr[ppos] == '-')
                 {
-                    bret = true;
+                    negative = true;
                     ppos++;
                     break;
                 }
                 else if (bufPtr[ppos] == '+')
                 {
-                    bret = false;
+                    negative = false;
                     ppos++;
                     break;
                 }
@@ -657,7 +657,7 @@ namespace JalviRel
                 else
                     return 0;
             }
-            if (bret)
+            if (negative)
                 retvalue *= -1;
             return retvalue;
         }
@@ -686,21 +686,21 @@ namespace JalviRel
                     break;
                 }
             }
-            int len1 = 0;
+            int copyLen = 0;
             // A terminator found at position 0 falls to the last branch; a terminator right at
             // offset returns an empty string through ToArray giving zero bytes.
             if (strPos > 0)
             {
                 // The text stops at the first terminator or zero byte, capped at len bytes.
-                len1 = strPos - offset > len ? len : strPos - offset;
-                Byte[] toarray = this.ToArray(offset, len1);
-                return encoding.GetString(toarray);
+                copyLen = strPos - offset > len ? len : strPos - offset;
+                Byte[] bytes = this.ToArray(offset, copyLen);
+                return encoding.GetString(bytes);
             }
             else if (strPos == -1) //没有结束符
             {
-                len1 = maxLen - offset > len ? len : maxLen - offset;
-                Byte[] toarray = this.ToArray(offset, len1);
-                return encoding.GetString(toarray);
+                copyLen = maxLen - offset > len ? len : maxLen - offset;
+                Byte[] bytes = this.ToArray(offset, copyLen);
+                return encoding.GetString(bytes);
             }
             else
             {
@@ -755,7 +755,7 @@ namespace JalviRel
             else
             {
                 int ppos = 0;
-                int mflag = 0;
+                int notAsciiCount = 0;
                 byte v;
                 int cpylen = len > strlen ? strlen : len;
                 // Only the part actually copied is range-checked; the fill further down is clipped
@@ -772,15 +772,15 @@ namespace JalviRel
                     {
                         bufPtr[offset + ppos] = v;
                         ppos++;
-                        mflag = 0;
+                        notAsciiCount = 0;
                     }
                     else
                     {
-                        if (mflag == 0 && ppos >= cpylen - 1) break;
+                        if (notAsciiCount == 0 && ppos >= cpylen - 1) break;
                         bufPtr[offset + ppos] = v;
                         ppos++;
-                        if (mflag == 1) mflag = 0;
-                        else mflag++;
+                        if (notAsciiCount == 1) notAsciiCount = 0;
+                        else notAsciiCount++;
                     }
                 }
 
@@ -817,12 +817,12 @@ namespace JalviRel
         {
             int len = this.bufLength;
             double retvalue = 0;
-            double dotvalue = 0;
-            bool bret = false;
+            double fractional = 0;
+            bool negative = false;
             int ppos = offset;
-            Int32 bitlen = 1;
+            Int32 decimalPointPos = 1;
 
-            bool bDot = false;
+            bool decimalPointFound = false;
             // The sign rules match GetInt32, and a leading '.' starts the fraction directly with a
             // zero integer part.
             while (ppos < len)
@@ -831,13 +831,13 @@ namespace JalviRel
                     break;
                 else if (bufPtr[ppos] == '-')
                 {
-                    bret = true;
+                    negative = true;
                     ppos++;
                     break;
                 }
                 else if (bufPtr[ppos] == '+')
                 {
-                    bret = false;
+                    negative = false;
                     ppos++;
                     break;
                 }
@@ -845,14 +845,14 @@ namespace JalviRel
                     ppos++;
                 else if (bufPtr[ppos] == '.')
                 {
-                    bret = false;
-                    bDot = true;
+                    negative = false;
+                    decimalPointFound = true;
                     break;
                 }
                 else
                     return 0;
             }
-            if (!bDot)
+            if (!decimalPointFound)
             {
                 for (int i = ppos; i < len; i++)
                 {
@@ -861,7 +861,7 @@ namespace JalviRel
                     else if (bufPtr[i] == '.')
                     {
                         ppos = i;
-                        bDot = true;
+                        decimalPointFound = true;
                         break;
                     }
                     else if (bufPtr[i] == ' ')
@@ -870,23 +870,23 @@ namespace JalviRel
                         return 0;
                 }
             }
-            if (bDot)
+            if (decimalPointFound)
             {
                 // Steps past the decimal point, where ppos stands whichever loop found it.
                 ppos++;
                 for (int i = ppos; i < len; i++)
                 {
                     if (bufPtr[i] >= '0' && bufPtr[i] <= '9') //数字
-                        dotvalue += (bufPtr[i] - '0') * Math.Pow(10, bitlen * (-1));
+                        fractional += (bufPtr[i] - '0') * Math.Pow(10, decimalPointPos * (-1));
                     else if (bufPtr[i] == ' ')
                         break;
                     else
                         return 0;
-                    bitlen += 1;
+                    decimalPointPos += 1;
                 }
             }
-            retvalue += dotvalue;
-            if (bret)
+            retvalue += fractional;
+            if (negative)
                 retvalue *= -1.0;
             return retvalue;
         }

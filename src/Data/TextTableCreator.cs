@@ -132,9 +132,9 @@ namespace JalviRel.Data {
             }
             this.currBufferIndex = 0;
             this.rowBuffer = new ITextRow[this.bufferRowCount];
-            var ColumnArray = this.columnList.ToArray();
+            var columnArray = this.columnList.ToArray();
             for (int ix = 0; ix < this.bufferRowCount; ix++) {
-                this.rowBuffer[ix] = CreateRow(ix, ColumnArray);
+                this.rowBuffer[ix] = CreateRow(ix, columnArray);
             }
             this.currRow = this.rowBuffer[0];
             this.unsavedCount = 0;

@@ -23,7 +23,7 @@ namespace JalviRel.Threading
         private IReadOnlyList<ThreadPoolThreadInfo> _threadDataList;
         internal ThreadPoolManager ThreadPoolManager { get; private set; }
           
-        private int _jodId;
+        private int _jobId;
         private ConcurrentQueue<ThreadPoolJobInfo> _waitJobList;
 
         private EventHandler<ExceptionEventArgs> _defaultExceptFunc;
@@ -45,7 +45,7 @@ namespace JalviRel.Threading
         /// </summary>
         internal LimitedConcurrencyLevelThreadPool(ThreadPoolManager threadPoolManager, IReadOnlyList<ThreadPoolThreadInfo> threadDataList, ThreadPriority threadPriority)
         {
-            this._jodId = 0;
+            this._jobId = 0;
             this.ThreadPriority = threadPriority;
             this._waitJobList = new ConcurrentQueue<ThreadPoolJobInfo>();          
             // When no handler is given, the job's exception is rethrown on the worker thread.
@@ -67,7 +67,7 @@ namespace JalviRel.Threading
         /// </summary>
         public LimitedConcurrencyLevelThreadPool(int maxThreadNum, ThreadPriority threadPriority = ThreadPriority.Normal)
         {
-            this._jodId = 0;
+            this._jobId = 0;
             this.ThreadPriority = threadPriority;
             this._waitJobList = new ConcurrentQueue<ThreadPoolJobInfo>();
             this._defaultExceptFunc = (sender, args) =>
@@ -220,7 +220,7 @@ namespace JalviRel.Threading
         public IThreadPoolJobInfo StartJob(ParameterizedThreadStart threadFunc, object threadData, ParameterizedThreadStart finallyFunc, object finallyFuncData, EventHandler<ExceptionEventArgs> exceptFunc)
         {
             // Job ids start at 1 and are unique within this pool.
-            int jobId = Interlocked.Increment(ref this._jodId);
+            int jobId = Interlocked.Increment(ref this._jobId);
             var tmpJobInfo = new ThreadPoolJobInfo(jobId, threadFunc, threadData, finallyFunc, finallyFuncData, exceptFunc);
             this.TryRunSingleJob(tmpJobInfo);
             return tmpJobInfo;
