@@ -207,8 +207,8 @@ namespace JalviRel.Collections
         {
             try
             {
-                // The finally block sets the event again even if ClearInternal throws, so readers
-                // cannot stay blocked.
+                // The finally block releases the write lock even if ClearInternal throws, so
+                // readers cannot stay blocked.
                 EnterModifyMode();
                 ClearInternal();
             }
