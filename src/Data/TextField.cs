@@ -1,4 +1,3 @@
-using JalviRel.Data;
 using System.Runtime.Serialization;
 
 namespace JalviRel.Data {

@@ -1,4 +1,3 @@
-using JalviRel.Data;
 using JalviRel.IO;
 
 namespace JalviRel.Data {

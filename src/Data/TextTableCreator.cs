@@ -1,4 +1,3 @@
-using JalviRel.Data;
 using System;
 using System.Collections.Generic;
 using System.Data;
